@@ -1,0 +1,76 @@
+using System.Globalization;
+using ZalleRo.Client.Core.Goal;
+
+namespace ZalleRo.Client.Core.Log;
+
+public sealed record LogTemplateSet(
+    string Gift,
+    string DashboardStart,
+    string LocalStart,
+    string LocalStop,
+    string OperatorStop,
+    string GoalReset,
+    string Connected,
+    string Disconnected,
+    string MonthlyReset);
+
+/// <summary>
+/// Timestamp + gift-template formatting for the ticker's Activity log.
+/// Pure: the clock is injected (`now` func) so this is deterministic in tests and WPF-free.
+/// Returns formatted text or null when the feature/template is disabled — the caller
+/// (Window) owns the TextBox and auto-scroll, so this stays UI-agnostic.
+/// </summary>
+public sealed class ActivityLog
+{
+    private LogTemplateSet _t;
+    private readonly Func<DateTimeOffset> _now;
+
+    public ActivityLog(LogTemplateSet templates, Func<DateTimeOffset>? now = null)
+    {
+        _t = templates;
+        _now = now ?? (() => DateTimeOffset.Now);
+    }
+
+    /// <summary>Swap templates in-session so operator edits apply with no restart.</summary>
+    public void UpdateTemplates(LogTemplateSet templates) => _t = templates;
+
+    /// <summary>
+    /// Null when the gift template is blank. A null or whitespace gifter shows as Anonymous. A
+    /// burstMs of 2500 renders {seconds} as 2.5, and 3000 as 3.
+    /// </summary>
+    public string? Gift(string? gifter, string item, long amountCents, int burstMs)
+    {
+        if (string.IsNullOrWhiteSpace(_t.Gift)) return null;
+        string u = string.IsNullOrWhiteSpace(gifter) ? "Anonymous" : gifter;
+        // Each placeholder that appears is replaced at every occurrence; a placeholder missing
+        // from the template is simply not used.
+        string body = _t.Gift
+            .Replace("{user}", u)
+            .Replace("{gift}", item)
+            .Replace("{amount}", GoalTracker.Money(amountCents))
+            .Replace("{seconds}", (burstMs / 1000.0).ToString("0.#", CultureInfo.InvariantCulture));
+        return Prefix(body);
+    }
+
+    public string? DashboardStart() => Line(_t.DashboardStart);
+    public string? LocalStart() => Line(_t.LocalStart);
+    public string? LocalStop() => Line(_t.LocalStop);
+    public string? OperatorStop() => Line(_t.OperatorStop);
+    public string? GoalReset() => Line(_t.GoalReset);
+    public string? Connected() => Line(_t.Connected);
+    public string? Disconnected() => Line(_t.Disconnected);
+    public string? MonthlyReset() => Line(_t.MonthlyReset);
+
+    /// <summary>
+    /// A blank or whitespace template switches that line off, so the caller gets null and writes
+    /// nothing.
+    /// </summary>
+    private string? Line(string? template) =>
+        string.IsNullOrWhiteSpace(template) ? null : Prefix(template);
+
+    /// <summary>
+    /// Invariant culture gives a time like 9:05 PM on any locale, followed by two spaces and the
+    /// body.
+    /// </summary>
+    private string Prefix(string body) => _now().ToString("h:mm tt", CultureInfo.InvariantCulture) + "  " + body;
+}
