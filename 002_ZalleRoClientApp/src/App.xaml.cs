@@ -157,14 +157,14 @@ public partial class App : System.Windows.Application
             // Only these three actions change playback; any other result leaves audio as it is.
             switch (autoPlay.Update(present, clock.NowMs))
             {
-                case AutoPlayAction.Play:
+                case AutoPlayAction.Start:
                     audioEngine.Play();
                     vm.IsAudioPlaying = true;
                     break;
-                case AutoPlayAction.FadeThenStop:
+                case AutoPlayAction.BeginFade:
                     audioEngine.FadeOutAndStop(2000);
                     break;
-                case AutoPlayAction.Pause:
+                case AutoPlayAction.Stop:
                     audioEngine.Pause();
                     vm.IsAudioPlaying = false;
                     break;
