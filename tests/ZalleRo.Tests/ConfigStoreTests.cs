@@ -59,4 +59,18 @@ public class ConfigStoreTests
         Assert.Equal(ServerEndpoint.DefaultUrl, ServerEndpoint.Resolve(_ => "  "));
         Assert.Equal(ServerEndpoint.DefaultUrl, ServerEndpoint.Resolve(_ => null));
     }
+
+    [Fact]
+    public void DiagnosticLogIsEmptiedAtLaunchAndGetsOneLinePerWrite()
+    {
+        using var dir = new TempDir();
+        var path = dir.File("logs/diagnostic.log");
+        DiagnosticLog.Reset(path);
+        DiagnosticLog.Write("LOOP-START: x", path);
+        DiagnosticLog.Write("LOOP-OK: y", path);
+        Assert.Equal(new[] { "LOOP-START: x", "LOOP-OK: y" }, File.ReadAllLines(path));
+
+        DiagnosticLog.Reset(path);
+        Assert.Equal("", File.ReadAllText(path));
+    }
 }
