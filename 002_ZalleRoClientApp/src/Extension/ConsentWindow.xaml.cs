@@ -193,7 +193,8 @@ public partial class ConsentWindow : ChromeWindow
 
     private async void OnSignOutClicked(object sender, RoutedEventArgs e)
     {
-        try { await _hub.InvokeAsync<bool>("UnclaimThrone"); } catch { }
+        try { await _hub.InvokeAsync<bool>("UnclaimThrone"); }
+        catch { ConnectionStatusText.Text = "Connection error — try again."; return; }
         _throneUsername = null;
         ConnectionStatusText.Text = "Signed out. Log in to Throne in the browser window and reload the page.";
         RecomputeTotal();
