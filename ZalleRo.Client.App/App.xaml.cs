@@ -224,7 +224,7 @@ public partial class App : System.Windows.Application
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ZalleRo", "hotkeys.json"));
         // Loaded outside the try, so saved bindings reach the view model even if registration
         // fails.
-        HotkeySettings hotkeys0 = vm.AttachHotkeys(hotkeyStore);
+        HotkeySettings savedHotkeys = vm.AttachHotkeys(hotkeyStore);
         try
         {
             IntPtr hwnd = new WindowInteropHelper(window).Handle;
@@ -233,7 +233,7 @@ public partial class App : System.Windows.Application
                 onStart: () => { if (vm.StartCommand.CanExecute(null)) vm.StartCommand.Execute(null); },
                 onStop: () => { if (vm.StopCommand.CanExecute(null)) vm.StopCommand.Execute(null); });
             vm.ApplyHotkeys = s => hotkeys.Apply(s);
-            hotkeys.Apply(hotkeys0);
+            hotkeys.Apply(savedHotkeys);
             window.Closed += (_, _) => hotkeys.Dispose();
         }
         catch { /* hotkeys unavailable */ }

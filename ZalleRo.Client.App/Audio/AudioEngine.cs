@@ -16,7 +16,7 @@ namespace ZalleRo.Client.App.Audio;
 public sealed class AudioEngine : IDisposable, IAudioController
 {
     /// <summary>
-    /// 44100 must match Mix and the other inputs' formats, because MixingSampleProvider rejects
+    /// 44100 must match MixFormat and the other inputs' formats, because MixingSampleProvider rejects
     /// inputs whose format differs.
     /// </summary>
     private readonly BinauralSynth _synth = new(44100);
@@ -45,7 +45,7 @@ public sealed class AudioEngine : IDisposable, IAudioController
 
         // ReadFully makes the mixer always return a full buffer, so the output never sees a short
         // read and stops.
-        var mix = new MixingSampleProvider(Mix) { ReadFully = true };
+        var mix = new MixingSampleProvider(MixFormat) { ReadFully = true };
         mix.AddMixerInput(_binauralGain);
         mix.AddMixerInput(_rotary);
         _masterGain = new GainSampleProvider(mix);
@@ -189,7 +189,7 @@ public sealed class AudioEngine : IDisposable, IAudioController
     }
 
     // 44.1 kHz stereo float master mix format.
-    private static readonly WaveFormat Mix = WaveFormat.CreateIeeeFloatWaveFormat(44100, 2);
+    private static readonly WaveFormat MixFormat = WaveFormat.CreateIeeeFloatWaveFormat(44100, 2);
 
     /// <summary>Per-layer level stage. SetTarget starts a linear ramp toward the new gain over
     /// rampMs (at the stream's sample rate), so volume and enable changes never click — ~30 ms

@@ -208,11 +208,11 @@ public partial class ConsentWindow : ChromeWindow
         item = null;
         count = 0;
 
-        var combo = ItemComboBox.SelectedItem as GiftItemDisplay;
-        if (combo is null) return false;
+        var selected = ItemComboBox.SelectedItem as GiftItemDisplay;
+        if (selected is null) return false;
         if (!int.TryParse(CountBox.Text, out count) || count < 1) return false;
 
-        item = combo.Item;
+        item = selected.Item;
         return true;
     }
 
@@ -304,9 +304,9 @@ public partial class ConsentWindow : ChromeWindow
         long serverTotal = 0;
         try
         {
-            var c = await _hub.InvokeAsync<ThroneClaim?>("GetMyClaim");
+            var claim = await _hub.InvokeAsync<ThroneClaim?>("GetMyClaim");
             // A failed lookup counts as zero gifted.
-            serverTotal = c?.TotalGiftedCents ?? 0;
+            serverTotal = claim?.TotalGiftedCents ?? 0;
         }
         catch { }
 
@@ -354,8 +354,8 @@ public partial class ConsentWindow : ChromeWindow
                 {
                     case "diag":
                         var code = root.TryGetProperty("code", out var dc) ? dc.GetString() : null;
-                        var msg2 = root.TryGetProperty("message", out var dm) ? dm.GetString() : "";
-                        if (code is not null) Diag(code + ": " + msg2);
+                        var diagMessage = root.TryGetProperty("message", out var dm) ? dm.GetString() : "";
+                        if (code is not null) Diag(code + ": " + diagMessage);
                         break;
 
                     case "connected":

@@ -7,7 +7,7 @@ namespace ZalleRo.Client.Core.Audio;
 public sealed class BinauralSynth
 {
     private readonly int _sampleRate;
-    private readonly int _n;
+    private readonly int _bandCount;
     private readonly double[] _targetLevel;
     private readonly double[] _curLevel;
     private readonly double[] _rightPhase;
@@ -20,17 +20,17 @@ public sealed class BinauralSynth
     public BinauralSynth(int sampleRate = 44100)
     {
         _sampleRate = sampleRate;
-        _n = BrainwaveBands.Offsets.Count;
-        _targetLevel = new double[_n];
-        _curLevel = new double[_n];
-        _rightPhase = new double[_n];
+        _bandCount = BrainwaveBands.Offsets.Count;
+        _targetLevel = new double[_bandCount];
+        _curLevel = new double[_bandCount];
+        _rightPhase = new double[_bandCount];
     }
 
     public double BaseHz { get => _targetBaseHz; set => _targetBaseHz = value; }
 
     public void SetLevels(IReadOnlyList<double> levels)
     {
-        for (int f = 0; f < _n; f++)
+        for (int f = 0; f < _bandCount; f++)
         {
             // Levels missing from the list ramp to zero, and extra entries are ignored.
             _targetLevel[f] = f < levels.Count ? levels[f] : 0.0;
@@ -59,8 +59,8 @@ public sealed class BinauralSynth
             }
 
             double left = 0.0, right = 0.0, weight = 0.0;
-            double l0 = Math.Sin(_leftPhase);
-            for (int f = 0; f < _n; f++)
+            double leftSine = Math.Sin(_leftPhase);
+            for (int f = 0; f < _bandCount; f++)
             {
                 if (_curLevel[f] < _targetLevel[f])
                 {
@@ -78,7 +78,7 @@ public sealed class BinauralSynth
                 }
 
                 weight += a;
-                left += a * l0;
+                left += a * leftSine;
                 right += a * Math.Sin(_rightPhase[f]);
             }
 
@@ -94,7 +94,7 @@ public sealed class BinauralSynth
                 _leftPhase -= 2 * Math.PI;
             }
 
-            for (int f = 0; f < _n; f++)
+            for (int f = 0; f < _bandCount; f++)
             {
                 _rightPhase[f] += 2 * Math.PI * (_curBaseHz + BrainwaveBands.Offsets[f]) / _sampleRate;
                 if (_rightPhase[f] >= 2 * Math.PI)

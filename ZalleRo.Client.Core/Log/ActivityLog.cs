@@ -22,17 +22,17 @@ public sealed record LogTemplateSet(
 /// </summary>
 public sealed class ActivityLog
 {
-    private LogTemplateSet _t;
+    private LogTemplateSet _templates;
     private readonly Func<DateTimeOffset> _now;
 
     public ActivityLog(LogTemplateSet templates, Func<DateTimeOffset>? now = null)
     {
-        _t = templates;
+        _templates = templates;
         _now = now ?? (() => DateTimeOffset.Now);
     }
 
     /// <summary>Swap templates in-session so operator edits apply with no restart.</summary>
-    public void UpdateTemplates(LogTemplateSet templates) => _t = templates;
+    public void UpdateTemplates(LogTemplateSet templates) => _templates = templates;
 
     /// <summary>
     /// Null when the gift template is blank. A null or whitespace gifter shows as Anonymous. A
@@ -40,11 +40,11 @@ public sealed class ActivityLog
     /// </summary>
     public string? Gift(string? gifter, string item, long amountCents, int burstMs)
     {
-        if (string.IsNullOrWhiteSpace(_t.Gift)) return null;
+        if (string.IsNullOrWhiteSpace(_templates.Gift)) return null;
         string u = string.IsNullOrWhiteSpace(gifter) ? "Anonymous" : gifter;
         // Each placeholder that appears is replaced at every occurrence; a placeholder missing
         // from the template is simply not used.
-        string body = _t.Gift
+        string body = _templates.Gift
             .Replace("{user}", u)
             .Replace("{gift}", item)
             .Replace("{amount}", GoalTracker.Money(amountCents))
@@ -52,14 +52,14 @@ public sealed class ActivityLog
         return Prefix(body);
     }
 
-    public string? DashboardStart() => Line(_t.DashboardStart);
-    public string? LocalStart() => Line(_t.LocalStart);
-    public string? LocalStop() => Line(_t.LocalStop);
-    public string? OperatorStop() => Line(_t.OperatorStop);
-    public string? GoalReset() => Line(_t.GoalReset);
-    public string? Connected() => Line(_t.Connected);
-    public string? Disconnected() => Line(_t.Disconnected);
-    public string? MonthlyReset() => Line(_t.MonthlyReset);
+    public string? DashboardStart() => Line(_templates.DashboardStart);
+    public string? LocalStart() => Line(_templates.LocalStart);
+    public string? LocalStop() => Line(_templates.LocalStop);
+    public string? OperatorStop() => Line(_templates.OperatorStop);
+    public string? GoalReset() => Line(_templates.GoalReset);
+    public string? Connected() => Line(_templates.Connected);
+    public string? Disconnected() => Line(_templates.Disconnected);
+    public string? MonthlyReset() => Line(_templates.MonthlyReset);
 
     /// <summary>
     /// A blank or whitespace template switches that line off, so the caller gets null and writes
