@@ -206,10 +206,9 @@ public partial class App : System.Windows.Application
         window.Closed += (_, _) => browserHost.Dispose();
 
         string wishlistUrl = CreatorEndpoint.WishlistUrl(Environment.GetEnvironmentVariable);
-        string profileUrl = "https://throne.com/profile/page";
 
         vm.CreateConsentWindow = () => new Extension.ConsentWindow(connection.Connection, bridge, browserHost,
-            wishlistUrl, profileUrl)
+            wishlistUrl, CreatorEndpoint.ProfileUrl)
         {
             Owner = window,
             Diag = diag,

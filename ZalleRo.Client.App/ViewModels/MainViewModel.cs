@@ -140,15 +140,15 @@ public sealed partial class MainViewModel : ObservableObject
     public string VersionText => "v" + (System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version?.ToString(3) ?? "?");
 
     /// <summary>Range hints shown beside each setting.</summary>
-    public string OnScreenHint => $"(min {LogCap} ms, no maximum)";
-    public string IntervalHint => "(min 10 ms, no maximum)";
-    public string MaxConcurrentHint => "(min 1, no maximum; warns above 40)";
+    public string OnScreenHint => $"(min {SafetyLimits.MinOnScreenMs} ms, no maximum)";
+    public string IntervalHint => $"(min {SafetyLimits.MinIntervalMs} ms, no maximum)";
+    public string MaxConcurrentHint => $"(min {SafetyLimits.MinConcurrentPopups}, no maximum; warns above {SafetyLimits.WarnConcurrentThreshold})";
 
     /// <summary>
     /// 300 px × 0.8333… gives a 250 px minimum.
     /// </summary>
-    public double SizeMinimum => 0.8333333333333334;
-    public double SizeMaximum => 3d;
+    public double SizeMinimum => SafetyLimits.MinSizeScale;
+    public double SizeMaximum => SafetyLimits.MaxSizeScale;
 
     /// <summary>Set by the tray host (it knows how the consent window is created).</summary>
     public Func<Window>? CreateConsentWindow { get; set; }
@@ -253,7 +253,7 @@ public sealed partial class MainViewModel : ObservableObject
     /// <summary>
     /// The base size is 300 px. A SizeScale of 1.5 shows "≈ 450 px".
     /// </summary>
-    private void UpdateSizePixels() => SizePixelsText = $"≈ {300d * SizeScale:0} px";
+    private void UpdateSizePixels() => SizePixelsText = $"≈ {PopupEngine.BasePopupPx * SizeScale:0} px";
 
     private void RefreshImageCount()
         => ImageCountText = _cache.Count == 0 ? "No images in cache!" : $"{_cache.Count} images in cache";
@@ -343,11 +343,11 @@ public sealed partial class MainViewModel : ObservableObject
         // Runs first so the warning and the cycle use clamped, saved values.
         PushSettings();
         RefreshImageCount();
-        // The limit of 40 matches MaxConcurrentHint. Declining starts nothing, but the settings
-        // are already saved.
-        if (!SuppressWarnings && MaxConcurrentPopups > 40)
+        // The limit matches MaxConcurrentHint. Declining starts nothing, but the settings are
+        // already saved.
+        if (!SuppressWarnings && MaxConcurrentPopups > SafetyLimits.WarnConcurrentThreshold)
         {
-            var warning = $"You've set the maximum popups to {MaxConcurrentPopups}, above the recommended 40.\n\n"
+            var warning = $"You've set the maximum popups to {MaxConcurrentPopups}, above the recommended {SafetyLimits.WarnConcurrentThreshold}.\n\n"
                 + "High popup counts and frequencies can cause performance issues (lag or an unresponsive desktop).\n\nStart the popup cycle anyway?";
             if (!ConfirmHighLoad(warning)) return;
         }
