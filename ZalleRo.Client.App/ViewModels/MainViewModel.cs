@@ -41,18 +41,18 @@ public sealed partial class MainViewModel : ObservableObject
     private readonly IMonitorProvider _monitors;
     private bool _applying; // reentrancy guard while rebinding values
 
-    // The self-hosted audio bed (Feature C) — wired after construction via AttachAudio.
+    // The self-hosted audio bed — wired after construction via AttachAudio.
     private IAudioController? _audio;
     private IAudioSettingsStore? _audioStore;
     private string _audioFolder = "";
     private IAudioDeviceProvider? _audioDevices;
-    /// <summary>Feature H: the user has manually Played/Paused; the operator's cycle-end command backs off until the next gift.</summary>
+    /// <summary>The user has manually Played/Paused; the operator's cycle-end command backs off until the next gift.</summary>
     public bool AudioManualOverride { get; set; }
     private IHotkeySettingsStore? _hotkeyStore;
     private bool _applyingAudio;
     private HubConnection? _hub;
 
-    /// <summary>Feature F: the operator's confirmed caps (GlobalCaps.None until the server sends values).</summary>
+    /// <summary>The operator's confirmed caps (GlobalCaps.None until the server sends values).</summary>
     private GlobalCaps _serverCaps = GlobalCaps.None;
     private readonly GoalTracker _goal = new();
     /// <summary>
@@ -665,7 +665,7 @@ public sealed partial class MainViewModel : ObservableObject
     [RelayCommand]
     private void ShowAudio() => OpenAudioWindow();
 
-    /// <summary>An explicit Play/Pause, so the operator's cycle-end commands yield to it (Feature H).</summary>
+    /// <summary>An explicit Play/Pause, so the operator's cycle-end commands yield to it.</summary>
     [RelayCommand]
     private void AudioPlay()
     {
