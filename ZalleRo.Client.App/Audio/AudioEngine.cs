@@ -130,7 +130,7 @@ public sealed class AudioEngine : IDisposable, IAudioController
         _synth.SetLevels(levels);
     }
 
-    public void SelectFile(string fullPath) => _custom.SetFile(fullPath);
+    public void SelectFile(string? fullPath) => _custom.SetFile(fullPath);
 
     // --- internals ---------------------------------------------------------
 

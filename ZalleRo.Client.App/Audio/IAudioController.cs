@@ -26,5 +26,5 @@ public interface IAudioController
     /// </summary>
     void FadeOutAndStop(int fadeMs = 2000);
     void SetBars(double baseHz, IReadOnlyList<double> levels);
-    void SelectFile(string fullPath);
+    void SelectFile(string? fullPath);
 }
