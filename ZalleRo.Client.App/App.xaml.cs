@@ -207,7 +207,7 @@ public partial class App : System.Windows.Application
 
         string wishlistUrl = CreatorEndpoint.WishlistUrl(Environment.GetEnvironmentVariable);
 
-        vm.CreateConsentWindow = () => new Extension.ConsentWindow(connection.Connection, bridge, browserHost,
+        vm.CreateConsentWindow = () => new ConsentWindow(connection.Connection, bridge, browserHost,
             wishlistUrl, CreatorEndpoint.ProfileUrl)
         {
             Owner = window,

@@ -1,10 +1,11 @@
 using System.Windows;
 using System.Windows.Media.Animation;
+using ZalleRo.Client.App.Theming;
 using ZalleRo.Client.App.ViewModels;
 
 namespace ZalleRo.Client.App;
 
-public partial class MainWindow : ZalleRo.Client.App.Theming.ChromeWindow
+public partial class MainWindow : ChromeWindow
 {
     public MainWindow()
     {

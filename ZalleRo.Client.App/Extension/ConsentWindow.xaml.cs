@@ -1,8 +1,6 @@
-using System.CodeDom.Compiler;
 using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using System.Windows.Threading;
 using ZalleRo.Client.App.Browser;
 using ZalleRo.Client.App.Theming;

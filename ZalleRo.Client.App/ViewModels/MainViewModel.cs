@@ -58,7 +58,7 @@ public sealed partial class MainViewModel : ObservableObject
     /// <summary>
     /// Starts with the default templates until OnLogTemplates supplies the server's.
     /// </summary>
-    private readonly ActivityLog _log = new(ToSet(ZalleRo.Shared.LogTemplates.Default));
+    private readonly ActivityLog _log = new(ToSet(LogTemplates.Default));
     private readonly ConnectionLineDecider _connLines = new();
     /// <summary>Activity log lines for the Updates page (newest last — top-sorted by the view).</summary>
     public ObservableCollection<string> LogLines { get; } = new();
@@ -258,7 +258,7 @@ public sealed partial class MainViewModel : ObservableObject
     private void RefreshImageCount()
         => ImageCountText = _cache.Count == 0 ? "No images in cache!" : $"{_cache.Count} images in cache";
 
-    private static LogTemplateSet ToSet(ZalleRo.Shared.LogTemplates t)
+    private static LogTemplateSet ToSet(LogTemplates t)
         => new(t.Gift, t.DashboardStart, t.LocalStart, t.LocalStop, t.OperatorStop, t.GoalReset, t.Connected, t.Disconnected, t.MonthlyReset);
 
     private void Append(string? line)
@@ -269,7 +269,7 @@ public sealed partial class MainViewModel : ObservableObject
         LogAppended?.Invoke();
     }
 
-    public void OnLogTemplates(ZalleRo.Shared.LogTemplates t) => _log.UpdateTemplates(ToSet(t));
+    public void OnLogTemplates(LogTemplates t) => _log.UpdateTemplates(ToSet(t));
 
     public void LogDiagnostic(string line) => Append(line);
 

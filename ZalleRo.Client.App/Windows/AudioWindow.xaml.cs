@@ -1,9 +1,10 @@
 using System.Windows.Controls;
+using ZalleRo.Client.App.Theming;
 using ZalleRo.Client.App.ViewModels;
 
 namespace ZalleRo.Client.App.Windows;
 
-public partial class AudioWindow : ZalleRo.Client.App.Theming.ChromeWindow
+public partial class AudioWindow : ChromeWindow
 {
     public AudioWindow()
     {
