@@ -6,8 +6,8 @@ using ZalleRo.Client.Core.Audio;
 namespace ZalleRo.Client.App.Audio;
 
 /// <summary>
-/// Background audio. Mixes two layers into one master bus: a binaural beat driven by the
-/// voice's current prosody, and a user-chosen audio file looping under it. Each layer has
+/// Background audio. Mixes two layers into one master bus: a binaural beat set by the
+/// base tone and band levels, and a user-chosen audio file looping under it. Each layer has
 /// its own volume.
 ///
 /// Audio is strictly a nice-to-have: every call into NAudio is guarded — if there's no
@@ -123,7 +123,7 @@ public sealed class AudioEngine : IDisposable, IAudioController
         }
     }
 
-    /// <summary>Feed the voice's current prosody into the binaural beat.</summary>
+    /// <summary>Sets the binaural beat's base tone and band levels.</summary>
     public void SetBars(double baseHz, IReadOnlyList<double> levels)
     {
         _synth.BaseHz = baseHz;

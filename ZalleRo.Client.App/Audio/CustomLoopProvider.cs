@@ -6,7 +6,7 @@ using NAudio.Wave.SampleProviders;
 namespace ZalleRo.Client.App.Audio;
 
 /// <summary>
-/// The user's chosen audio file, looping under the voice. Never stops generating: with no file
+/// The user's chosen audio file, looping under the binaural beat. Never stops generating: with no file
 /// selected — or if one fails to open or decode — it outputs silence, so the master mix is
 /// untouched. Mono sources are doubled to stereo; the master format is 44.1 kHz float.
 /// SetFile() is called from the UI thread while Read() runs on the mixer thread, so all access

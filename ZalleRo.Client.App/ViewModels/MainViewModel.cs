@@ -367,7 +367,7 @@ public sealed partial class MainViewModel : ObservableObject
 
     private void StopAudioBed()
     {
-        AudioManualOverride = true; // hold off the cycle's next AUDIO CYCLE command until the next gift
+        AudioManualOverride = true; // hold off auto-play until the next gift
         _audio?.FadeOutAndStop(600); // fade the bed out rather than cut it
 
         // Cleared at once, even while the fade runs.
@@ -481,7 +481,7 @@ public sealed partial class MainViewModel : ObservableObject
         audio.BinauralVolume = s.BinauralVolume;
         audio.CustomEnabled = s.CustomEnabled;
         audio.CustomVolume = s.CustomVolume;
-        audio.RotationRateHz = s.RotationRateHz; // before LoadFor() builds its tap — no filter-rebuild on the audio thread
+        audio.RotationRateHz = s.RotationRateHz;
         audio.OutputDevice = ResolveAudioDevice(); // the saved index resolved against the fresh live list
         audio.SetBars(s.BaseHz, Bars.Select(b => b.Level).ToArray());
         audio.SelectFile(ResolveAudioPath());
@@ -659,7 +659,7 @@ public sealed partial class MainViewModel : ObservableObject
         StartHotkeyText = clamped.StartHotkey;
         StopHotkeyText = clamped.StopHotkey;
         _hotkeyStore?.Save(clamped);
-        ApplyHotkeys(clamped); // host wires RegisterHotkeys (no-op default here)
+        ApplyHotkeys(clamped); // host wires GlobalHotkeyService.Apply (no-op default here)
     }
 
     [RelayCommand]

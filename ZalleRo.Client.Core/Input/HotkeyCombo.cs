@@ -1,7 +1,7 @@
 namespace ZalleRo.Client.Core.Input;
 
 /// <summary>
-/// A parsed hotkey combo like "Ctrl+Shift+P". The Window's HotkeyManager wraps this
+/// A parsed hotkey combo like "Ctrl+Shift+P". GlobalHotkeyService wraps this
 /// for the Win32 RegisterHotKey call; this record is the cross-platform / test-friendly
 /// representation. IsValid mirrors the old code's "registration silently fails if
 /// modifiers are missing" check — RegisterHotKey rejects combos with no modifier.
