@@ -46,7 +46,7 @@ public sealed partial class MainViewModel : ObservableObject
     private IAudioSettingsStore? _audioStore;
     private string _audioFolder = "";
     private IAudioDeviceProvider? _audioDevices;
-    /// <summary>The user has manually Played/Paused; the operator's cycle-end command backs off until the next gift.</summary>
+    /// <summary>The user has manually Played/Paused; auto-play backs off until the next gift.</summary>
     public bool AudioManualOverride { get; set; }
     private IHotkeySettingsStore? _hotkeyStore;
     private bool _applyingAudio;
@@ -665,7 +665,7 @@ public sealed partial class MainViewModel : ObservableObject
     [RelayCommand]
     private void ShowAudio() => OpenAudioWindow();
 
-    /// <summary>An explicit Play/Pause, so the operator's cycle-end commands yield to it.</summary>
+    /// <summary>An explicit Play/Pause, so auto-play yields to it.</summary>
     [RelayCommand]
     private void AudioPlay()
     {
